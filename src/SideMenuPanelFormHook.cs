@@ -171,9 +171,9 @@ namespace GARVAVAN.Controls
                 sb.AppendLine("            }");
                 sb.AppendLine("        }");
                 sb.AppendLine();
-                // Sixteen matches the lines appended above for FixPageOverflow: the summary, 15
-                // body lines, and the trailing blank line.
-                addedLines += 16;
+                // Nineteen matches the non-blank lines appended above for FixPageOverflow: the
+                // summary, the signature and 17 body lines; the trailing blank line is not counted.
+                addedLines += 19;
             }
 
             return addedLines;
