@@ -18,7 +18,6 @@ namespace GARVAVAN.Controls
         private const int MaxDropDownHeight = 200;
 
         private readonly CheckedListBox _list;
-        private readonly ToolStripControlHost _listHost;
         private readonly ToolStripDropDown _dropDown;
         private readonly ItemCollection _items;
 
@@ -36,14 +35,8 @@ namespace GARVAVAN.Controls
             };
             _list.ItemCheck += OnListItemCheck;
 
-            _listHost = new ToolStripControlHost(_list)
-            {
-                AutoSize = false,
-                Margin = Padding.Empty,
-                Padding = Padding.Empty,
-            };
             _dropDown = new ToolStripDropDown { Padding = Padding.Empty };
-            _dropDown.Items.Add(_listHost);
+            _dropDown.Items.Add(new ToolStripControlHost(_list) { Margin = Padding.Empty, Padding = Padding.Empty });
         }
 
         /// <summary>可选项集合。清空时一并清除所有已选项。</summary>
@@ -95,7 +88,9 @@ namespace GARVAVAN.Controls
             }
             _list.Font = Font;
             int height = Math.Min(MaxDropDownHeight, Math.Max(1, _list.Items.Count) * _list.ItemHeight + 4);
-            _listHost.Size = new Size(Width, height);
+            // 列表的最小尺寸撑开下拉部分
+            _list.MinimumSize = new Size(Width, height);
+            _list.Size = _list.MinimumSize;
             _dropDown.Show(this, 0, Height);
         }
 
