@@ -6,7 +6,6 @@ namespace unvell.ReoGrid
     [Flags]
     public enum PlainStyleFlag
     {
-        None = 0,
         HorizontalAlign = 1,
         VerticalAlign = 2,
     }
@@ -52,7 +51,6 @@ namespace unvell.ReoGrid
     [Flags]
     public enum WorkbookSettings
     {
-        None = 0,
         View_ShowHorScroll = 1,
         View_ShowVerScroll = 2,
     }
@@ -60,7 +58,6 @@ namespace unvell.ReoGrid
     [Flags]
     public enum WorksheetSettings
     {
-        None = 0,
         View_ShowScrollEndSpacing = 1,
         Edit_AutoGrowScreen = 2,
         Edit_DragSelectionToMoveCells = 4,
