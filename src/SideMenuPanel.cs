@@ -486,12 +486,12 @@ namespace GARVAVAN.Controls
                     _selectedNode = value;
                     Invalidate();
 
+                    // The page switches before subscribers see the event, so ActivePage already
+                    // holds the new page inside the handler.
+                    ShowPageForSelectedNode();
+
                     if (SelectedNodeChanged != null)
                         SelectedNodeChanged(this, new SelectedNodeChangedEventArgs(value));
-
-                    // The page switches after subscribers have seen the event, so ActivePage still
-                    // holds the old page inside the handler.
-                    ShowPageForSelectedNode();
                 }
             }
         }
@@ -766,8 +766,9 @@ namespace GARVAVAN.Controls
             int viewHeight = Height - CollapseHeaderHeight;
             int maxScroll = Math.Max(0, _contentTotalHeight - viewHeight);
             // Each wheel notch moves exactly one row whatever the delta size, and relies on the
-            // total height computed by the last ClampScroll.
-            int delta = e.Delta > 0 ? _itemHeight : -_itemHeight;
+            // total height computed by the last ClampScroll. Turning the wheel away from the user
+            // (a positive delta) scrolls back towards the first row.
+            int delta = e.Delta > 0 ? -_itemHeight : _itemHeight;
             int newOffset = _scrollOffset + delta;
             if (newOffset < 0) newOffset = 0;
             if (newOffset > maxScroll) newOffset = maxScroll;
