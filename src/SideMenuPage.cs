@@ -43,6 +43,7 @@ namespace GARVAVAN.Controls
     /// SideMenuPanel 的内容区域容器,承载各个 SideMenuPage。
     /// </summary>
     [ToolboxItem(false)]
+    [Designer(typeof(SideMenuContentPanelDesigner))]
     public class SideMenuContentPanel : Panel
     {
         /// <summary>所属的 SideMenuPanel,供设计器判断当前活动页面。</summary>

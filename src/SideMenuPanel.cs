@@ -1172,13 +1172,15 @@ namespace GARVAVAN.Controls
             {
                 DbgLog("OnMouseDown: 折叠模式点击,恢复展开");
                 Focus();
+                // The panel goes into the designer selection before the node changes, so the
+                // designer can then select the page the new node shows.
+                SelectSelfInDesigner();
                 // A click in collapsed mode selects the row under the cursor, if any, and then
                 // always expands the menu.
                 var hit = HitTest(e.X, e.Y);
                 if (hit.HasValue)
                     SelectedNode = hit.Value.Node;
                 MenuCollapsed = false;
-                SelectSelfInDesigner();
                 return;
             }
 
@@ -1205,9 +1207,10 @@ namespace GARVAVAN.Controls
             }
             else
             {
+                // As above: the designer's selection ends on the page the new node shows.
+                SelectSelfInDesigner();
                 SelectedNode = node;
                 DbgLog("OnMouseDown selected: " + node.Text);
-                SelectSelfInDesigner();
             }
         }
 

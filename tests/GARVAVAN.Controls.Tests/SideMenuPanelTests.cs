@@ -7,9 +7,10 @@ namespace GARVAVAN.Controls.Tests
 {
     public class SideMenuPanelTests
     {
-        // The mouse as the panel receives it. Rows lie under the 34 px header strip, 34 px each:
-        // 首页, 系统设置 (expanded: 用户管理, 权限配置) and 关于 in the sample menu.
-        private class MousePanel : SideMenuPanel
+        // The mouse as the panel receives it; public so a design surface can create it. Rows lie
+        // under the 34 px header strip, 34 px each: 首页, 系统设置 (expanded: 用户管理, 权限配置)
+        // and 关于 in the sample menu.
+        public class MousePanel : SideMenuPanel
         {
             public void Down(int x, int y)
             {
@@ -22,7 +23,7 @@ namespace GARVAVAN.Controls.Tests
             }
         }
 
-        private static int Row(int index)
+        internal static int Row(int index)
         {
             return 34 + index * 34 + 10;
         }
