@@ -12,6 +12,8 @@ namespace unvell.ReoGrid
     {
         private const ushort DefaultColumnWidth = 70;
         private const ushort DefaultRowHeight = 20;
+        private const int DefaultColumnCount = 26;
+        private const int DefaultRowCount = 100;
         private const int CellPadding = 3;
 
         private class Cell
@@ -33,8 +35,7 @@ namespace unvell.ReoGrid
         internal Worksheet(ReoGridControl owner)
         {
             _owner = owner;
-            SetCols(26);
-            SetRows(100);
+            Reset();
         }
 
         public int RowCount => _cells.Count;
@@ -177,21 +178,31 @@ namespace unvell.ReoGrid
             _owner.Invalidate();
         }
 
-        /// <summary>Replaces the sheet with the loaded records: one row each, as wide as the widest.</summary>
+        /// <summary>Resets the sheet, then fills it with the loaded records, one row each, growing
+        /// it where the file holds more rows or columns than a new sheet.</summary>
         internal void Load(List<List<string>> records)
         {
+            Reset();
             int cols = 0;
             foreach (var record in records) cols = Math.Max(cols, record.Count);
-            _cells.Clear();
-            _rowHeights.Clear();
-            _columns.Clear();
-            SetCols(cols);
-            SetRows(records.Count);
+            SetCols(Math.Max(ColumnCount, cols));
+            SetRows(Math.Max(RowCount, records.Count));
             for (int r = 0; r < records.Count; r++)
             {
                 for (int c = 0; c < records[r].Count; c++)
                     SetCellData(r, c, records[r][c]);
             }
+        }
+
+        /// <summary>Makes the sheet a new one: its size, default widths and heights, no header
+        /// texts and no cells.</summary>
+        private void Reset()
+        {
+            _cells.Clear();
+            _rowHeights.Clear();
+            _columns.Clear();
+            SetCols(DefaultColumnCount);
+            SetRows(DefaultRowCount);
         }
 
         /// <summary>Draws the header row, the grid lines and the cell texts.</summary>

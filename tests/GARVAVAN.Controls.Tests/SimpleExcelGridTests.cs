@@ -14,6 +14,9 @@ namespace GARVAVAN.Controls.Tests
         // columns and the last row are empty.
         private const string Csv = "名称,数量,\"备注, 说明\",,\n苹果,3,,,\n\"梨 \"\"新\"\"\",5,,,\n,,,,\n";
 
+        // A header line and three data lines, nothing after them.
+        private const string PlainCsv = "姓名,部门,\"备注, 说明\",年龄\n张三,研发部,\"说 \"\"你好\"\"\",31\n李四,市场部,,28\n王五,财务部,\"a,b\",45";
+
         private static SimpleExcelGrid GridWithThreeColumns()
         {
             var grid = new SimpleExcelGrid();
@@ -32,10 +35,10 @@ namespace GARVAVAN.Controls.Tests
             return Enumerable.Range(0, sheet.ColumnCount).Select(c => sheet.GetColumnHeader(c).Text).ToArray();
         }
 
-        private static string LoadCsv(SimpleExcelGrid grid)
+        private static string LoadCsv(SimpleExcelGrid grid, string csv = Csv)
         {
             string path = Path.Combine(Path.GetTempPath(), "SimpleExcelGridTests.csv");
-            File.WriteAllText(path, Csv);
+            File.WriteAllText(path, csv);
             grid.Load(path);
             return path;
         }
@@ -104,19 +107,22 @@ namespace GARVAVAN.Controls.Tests
         }
 
         [Fact]
-        public void LoadPromotesTheHeaderRowAndTrims()
+        public void LoadPromotesTheHeaderRowAndKeepsOnlyTheFilesRows()
         {
             var grid = new SimpleExcelGrid();
-            LoadCsv(grid);
+            LoadCsv(grid, PlainCsv);
             var sheet = grid.CurrentWorksheet;
 
-            Assert.Equal(new[] { "名称", "数量", "备注, 说明" }, Headers(sheet));
-            Assert.Equal(new[] { "名称", "数量", "备注, 说明" }, grid.Columns.Select(c => c.Title));
-            Assert.Equal(2, sheet.RowCount);
-            Assert.Equal(2, grid.Rows.Count);
-            Assert.Equal("苹果", sheet.GetCellText(0, 0));
-            Assert.Equal("梨 \"新\"", sheet.GetCellText(1, 0));
-            Assert.Equal("5", sheet.GetCellText(1, 1));
+            Assert.Equal(new[] { "姓名", "部门", "备注, 说明", "年龄" }, Headers(sheet));
+            Assert.Equal(new[] { "姓名", "部门", "备注, 说明", "年龄" }, grid.Columns.Select(c => c.Title));
+            Assert.Equal(3, sheet.RowCount);
+            Assert.Equal(3, grid.Rows.Count);
+            Assert.Equal("说 \"你好\"", sheet.GetCellText(0, 2));
+            Assert.Equal("45", sheet.GetCellText(2, 3));
+
+            Assert.NotEqual(System.IntPtr.Zero, grid.Handle);
+            Assert.Equal(3, sheet.RowCount);
+            Assert.Equal("王五", sheet.GetCellText(2, 0));
         }
 
         [Fact]
@@ -125,10 +131,11 @@ namespace GARVAVAN.Controls.Tests
             var grid = new SimpleExcelGrid { AutoPromoteFirstRowHeader = false, AutoTrimAfterLoad = false };
             LoadCsv(grid);
             var sheet = grid.CurrentWorksheet;
-            Assert.Equal(4, sheet.RowCount);
-            Assert.Equal(5, sheet.ColumnCount);
+            // The sheet is reset to a new sheet's 100 rows and 26 columns before the file fills it.
+            Assert.Equal(100, sheet.RowCount);
+            Assert.Equal(26, sheet.ColumnCount);
             Assert.Equal("名称", sheet.GetCellText(0, 0));
-            Assert.Equal(new[] { "", "", "", "", "" }, Headers(sheet));
+            Assert.All(Headers(sheet), Assert.Empty);
 
             grid.PromoteFirstRowAsHeaders();
             Assert.Equal("苹果", sheet.GetCellText(0, 0));
