@@ -155,13 +155,6 @@ namespace GARVAVAN.Controls
             {
                 var col = _columns[i];
 
-                var colHeader = sheet.GetColumnHeader(i);
-                if (colHeader != null)
-                {
-                    // An empty title is set as "" rather than left unchanged.
-                    colHeader.Text = col.Title ?? "";
-                }
-
                 if (col.AutoWidth)
                 {
                     sheet.AutoFitColumnWidth(i);
@@ -173,6 +166,13 @@ namespace GARVAVAN.Controls
                     // 65535 would wrap.
                     if (w < 0) { w = 0; }
                     sheet.SetColumnsWidth(i, 1, (ushort)w);
+                }
+
+                var colHeader = sheet.GetColumnHeader(i);
+                if (colHeader != null)
+                {
+                    // An empty title is set as "" rather than left unchanged.
+                    colHeader.Text = col.Title ?? "";
                 }
 
                 var style = new WorksheetRangeStyle

@@ -112,17 +112,19 @@ namespace unvell.ReoGrid
             RequestInvalidate();
         }
 
-        /// <summary>Sets the column as wide as the widest of its header text and cell texts.</summary>
+        /// <summary>Sets the column as wide as the widest of its cell texts (the header text is not
+        /// measured); a column whose cells hold no text keeps its width.</summary>
         public void AutoFitColumnWidth(int col)
         {
-            int widest = TextRenderer.MeasureText(HeaderText(col), _owner.Font).Width;
+            int widest = 0;
             for (int r = 0; r < RowCount; r++)
             {
                 string text = GetCellText(r, col);
                 if (text.Length > 0)
                     widest = Math.Max(widest, TextRenderer.MeasureText(text, _owner.Font).Width);
             }
-            SetColumnsWidth(col, 1, (ushort)Math.Min(ushort.MaxValue, widest + 2 * CellPadding));
+            if (widest > 0)
+                SetColumnsWidth(col, 1, (ushort)Math.Min(ushort.MaxValue, widest + 2 * CellPadding));
         }
 
         public ColumnHeader GetColumnHeader(int col) => _columns[col];

@@ -54,7 +54,6 @@ namespace GARVAVAN.Controls.Tests
             Assert.Equal(new[] { "名称", "数量", "" }, Headers(sheet));
             Assert.Equal(120, sheet.GetColumnWidth(0));
             Assert.Equal(60, sheet.GetColumnWidth(1));
-            Assert.InRange(sheet.GetColumnWidth(2), TextRenderer.MeasureText("C", grid.Font).Width, 60);
             Assert.Equal(new[] { 22, 30, 22, 22, 22 }, Enumerable.Range(0, 5).Select(r => (int)sheet.GetRowHeight(r)));
             Assert.All(Enumerable.Range(0, 5), r =>
             {
@@ -65,20 +64,20 @@ namespace GARVAVAN.Controls.Tests
         }
 
         [Fact]
-        public void AutoWidthMeasuresTheCurrentTitleAndCellTexts()
+        public void AutoWidthFitsTheColumnsCellTexts()
         {
             var grid = GridWithThreeColumns();
             var sheet = grid.CurrentWorksheet;
-            string title = "一个很长很长很长的列标题";
+            string longText = "some much longer cell text";
+            int longWidth = TextRenderer.MeasureText(longText, grid.Font).Width;
 
-            grid.Columns[2].Title = title;
-            Assert.True(sheet.GetColumnWidth(2) >= TextRenderer.MeasureText(title, grid.Font).Width);
+            sheet.SetCellData(4, 2, longText);
+            grid.Columns[2].Title = "备注";
+            Assert.True(sheet.GetColumnWidth(2) >= longWidth);
 
-            grid.Columns[2].Title = "x";
-            sheet.SetCellData(4, 2, "some longer cell text");
+            sheet.SetCellData(4, 2, "ab");
             grid.Rows[0].Height = 25;
-            int cellWidth = TextRenderer.MeasureText("some longer cell text", grid.Font).Width;
-            Assert.InRange(sheet.GetColumnWidth(2), cellWidth, TextRenderer.MeasureText(title, grid.Font).Width - 1);
+            Assert.InRange(sheet.GetColumnWidth(2), TextRenderer.MeasureText("ab", grid.Font).Width, longWidth - 1);
         }
 
         [Fact]
