@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Drawing;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
@@ -115,6 +116,11 @@ namespace GARVAVAN.Controls
                         var name = string.IsNullOrEmpty(page.MenuKey)
                             ? "Page" + pageIndex.ToString()
                             : "Page_" + pageIndex.ToString() + "_" + MakeSafeName(page.MenuKey);
+                        // Exposed pages keep their names when earlier pages are removed, so a new
+                        // page at a position already named gets a numbered suffix, as in "Page6_1".
+                        var baseName = name;
+                        for (int n = 1; _exposedPages.Any(p => p.Site != null && p.Site.Name == name); n++)
+                            name = baseName + "_" + n.ToString();
                         EnableDesignMode(page, name);
                         _exposedPages.Add(page);
                         SideMenuPanel.DbgLog($"Designer.EnableDesignMode 新页面: {name}");

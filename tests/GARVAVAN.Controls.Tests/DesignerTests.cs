@@ -83,6 +83,16 @@ namespace GARVAVAN.Controls.Tests
             var changes = (IComponentChangeService)_surface.GetService(typeof(IComponentChangeService));
             changes.OnComponentChanged(_panel, null, null, null);
             Assert.Equal("Page_5_日志", _panel.Pages.Last().Site.Name);
+
+            // A keyless page added at the position an earlier keyless page was exposed at.
+            var first = new SideMenuPage();
+            _panel.Pages.Add(first);
+            _panel.Pages.RemoveAt(0);
+            var second = new SideMenuPage();
+            _panel.Pages.Add(second);
+            Assert.Equal("Page6", first.Site.Name);
+            Assert.NotNull(second.Site);
+            Assert.NotEqual(first.Site.Name, second.Site.Name);
         }
 
         [Fact]
