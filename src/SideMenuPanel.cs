@@ -547,6 +547,7 @@ namespace GARVAVAN.Controls
         private void HookList(IBindingList list)
         {
             if (list == null) return;
+            list.ListChanged -= OnMenuListChanged;
             list.ListChanged += OnMenuListChanged;
             var bl = list as BindingList<SideMenuItem>;
             if (bl != null)
@@ -816,7 +817,7 @@ namespace GARVAVAN.Controls
                 g.FillRectangle(br, menuBg);
 
             // The clip keeps row backgrounds and text from spilling into the content area; the
-            // splitter line is drawn after the reset on purpose.
+            // splitter line is drawn after the paint's own clip is restored, on purpose.
             var oldClip = g.Clip;
             g.SetClip(menuBg);
 
@@ -836,7 +837,8 @@ namespace GARVAVAN.Controls
                 DrawItem(g, list[i], y);
             }
 
-            g.ResetClip();
+            g.Clip = oldClip;
+            oldClip.Dispose();
 
             using (var pen = new Pen(_splitterColor, 1))
                 g.DrawLine(pen, _menuWidth, 0, _menuWidth, Height);
@@ -926,13 +928,13 @@ namespace GARVAVAN.Controls
             if (!string.IsNullOrEmpty(node.Text))
             {
                 Rectangle textRect = new Rectangle(textLeft, y, Math.Max(0, textRight - textLeft), _itemHeight);
-                StringFormat fmt = new StringFormat
+                using (StringFormat fmt = new StringFormat
                 {
                     LineAlignment = StringAlignment.Center,
                     Alignment = StringAlignment.Near,
                     FormatFlags = StringFormatFlags.NoWrap,
                     Trimming = StringTrimming.EllipsisCharacter
-                };
+                })
                 using (var br = new SolidBrush(textColor))
                     g.DrawString(node.Text, this.Font, br, textRect, fmt);
             }
@@ -1354,9 +1356,12 @@ namespace GARVAVAN.Controls
                 target = _pages[0];
 
             // key 非 null 且找不到对应页时: 保持当前页不变(避免空白)
-            if (target == null && key != null && _activePage != null)
+            if (target == null && key != null && _activePage != null && _pages.Contains(_activePage))
                 target = _activePage;
 
+            // A page removed from Pages is no longer shown once it stops being the target.
+            if (_activePage != null && !ReferenceEquals(_activePage, target))
+                _activePage.Visible = false;
             _activePage = target;
 
             // Hosting happens before the visibility loop so pages added to the collection but not
