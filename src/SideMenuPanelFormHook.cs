@@ -157,23 +157,25 @@ namespace GARVAVAN.Controls
                 sb.AppendLine("                // 裁剪坐标到有效范围");
                 sb.AppendLine("                if (c.Left < 0) c.Left = 0;");
                 sb.AppendLine("                if (c.Top < 0) c.Top = 0;");
-                sb.AppendLine("                // 如果底部超出页面,调整位置使其贴底");
-                // Controls taller than the page are not moved; only their height is clipped below.
-                // For example, with pageH 300, a control at Top 250 and Height 100 is moved to Top
-                // 200.
-                sb.AppendLine("                if (c.Top + c.Height > pageH && c.Height < pageH)");
-                sb.AppendLine("                    c.Top = pageH - c.Height;");
                 sb.AppendLine("                // 裁剪大小确保不超出页面");
                 // The 10-pixel floor stops a zero or tiny page from shrinking controls to nothing,
                 // so a control may still be wider than a very small page.
                 sb.AppendLine("                if (c.Width > pageW) c.Width = Math.Max(pageW, 10);");
                 sb.AppendLine("                if (c.Height > pageH) c.Height = Math.Max(pageH, 10);");
+                sb.AppendLine("                // 如果底部超出页面,调整位置使其贴底");
+                // Sizes are clipped first, so a control taller than the page is moved to Top 0.
+                // For example, with pageH 300, a control at Top 250 and Height 100 is moved to Top
+                // 200; the right edge is handled the same way.
+                sb.AppendLine("                if (c.Top + c.Height > pageH && c.Height <= pageH)");
+                sb.AppendLine("                    c.Top = pageH - c.Height;");
+                sb.AppendLine("                if (c.Left + c.Width > pageW && c.Width <= pageW)");
+                sb.AppendLine("                    c.Left = pageW - c.Width;");
                 sb.AppendLine("            }");
                 sb.AppendLine("        }");
                 sb.AppendLine();
-                // Nineteen matches the non-blank lines appended above for FixPageOverflow: the
-                // summary, the signature and 17 body lines; the trailing blank line is not counted.
-                addedLines += 19;
+                // Twenty-one matches the non-blank lines appended above for FixPageOverflow: the
+                // summary, the signature and 19 body lines; the trailing blank line is not counted.
+                addedLines += 21;
             }
 
             return addedLines;
