@@ -1036,7 +1036,7 @@ namespace GARVAVAN.Controls
                 }
                 else if (t.IndexOf("关于") >= 0 || t.IndexOf("帮助") >= 0)
                 {
-                    var fmt = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+                    using (var fmt = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center })
                     using (var f = new Font(this.Font.FontFamily, this.Font.Size, FontStyle.Bold))
                         g.DrawString("?", f, br, rect, fmt);
                 }
