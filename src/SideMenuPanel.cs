@@ -150,7 +150,7 @@ namespace GARVAVAN.Controls
         [DisplayName("菜单栏宽度")]
         [Category("菜单布局")]
         [Description("左侧菜单栏的宽度(像素)。")]
-        [DefaultValue(160)]
+        [DefaultValue(DefaultMenuWidth)]
         public int MenuWidth
         {
             get { return _menuWidth; }
@@ -202,7 +202,7 @@ namespace GARVAVAN.Controls
         [DisplayName("菜单项行高")]
         [Category("菜单布局")]
         [Description("单个菜单项的行高(像素)。")]
-        [DefaultValue(34)]
+        [DefaultValue(DefaultItemHeight)]
         public int ItemHeight
         {
             get { return _itemHeight; }
@@ -221,7 +221,7 @@ namespace GARVAVAN.Controls
         [DisplayName("子级缩进")]
         [Category("菜单布局")]
         [Description("每深入一级子菜单的缩进宽度(像素)。")]
-        [DefaultValue(18)]
+        [DefaultValue(DefaultIndent)]
         public int Indent
         {
             get { return _indent; }
@@ -239,7 +239,7 @@ namespace GARVAVAN.Controls
         [DisplayName("图标尺寸")]
         [Category("菜单布局")]
         [Description("菜单项图标显示尺寸(像素)。设为 0 则不显示图标。")]
-        [DefaultValue(18)]
+        [DefaultValue(DefaultIconSize)]
         public int IconSize
         {
             get { return _iconSize; }
@@ -621,9 +621,8 @@ namespace GARVAVAN.Controls
                 item?.Text, item?.Children.Count));
             // Rehooking the node attaches handlers to children that were just added beneath it;
             // existing ones stay single thanks to the remove-then-add in HookItem.
-            var node = sender as SideMenuItem;
-            if (node != null)
-                HookItem(node);
+            if (item != null)
+                HookItem(item);
             SyncPagesWithMenuItems();
             ClampScroll();
             Invalidate();
@@ -731,7 +730,7 @@ namespace GARVAVAN.Controls
         private List<VisibleNode> BuildVisibleList()
         {
             var list = new List<VisibleNode>();
-            BuildVisibleList((IList<SideMenuItem>)_menuItems, 0, list);
+            BuildVisibleList(_menuItems, 0, list);
             return list;
         }
 
@@ -908,7 +907,7 @@ namespace GARVAVAN.Controls
             // Collapse mode: show only centered icon, skip text/arrow
             if (_menuCollapsed)
             {
-                DrawItemIcon(g, node, new Rectangle(0, y, _menuWidth, _itemHeight), isSelected);
+                DrawItemIcon(g, node, rowRect, isSelected);
                 return;
             }
 
