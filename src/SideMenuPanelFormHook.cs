@@ -42,7 +42,7 @@ namespace GARVAVAN.Controls
                     allPages.Add(sp);
                     // Walk up the parents until the form root. A page is counted under the nearest
                     // enclosing SideMenuPanel, and pages with no such ancestor are left out.
-                    for (Control parent = sp.Parent; parent != null && (object)parent != (object)ctx.RootControl; parent = parent.Parent)
+                    for (Control parent = sp.Parent; parent != null && parent != ctx.RootControl; parent = parent.Parent)
                     {
                         if (parent is SideMenuPanel pnl && panelPages.ContainsKey(pnl))
                         {
@@ -91,8 +91,7 @@ namespace GARVAVAN.Controls
                 sb.AppendLine();
                 sb.AppendLine("            // 修复 SideMenuPage 内控件布局溢出:确保子控件位置和大小不超出父页面范围");
                 sb.AppendLine("            FixLayoutOverflow();");
-                addedLines++;
-                addedLines++;
+                addedLines += 2;
             }
 
             return addedLines;
