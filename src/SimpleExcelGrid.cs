@@ -494,11 +494,11 @@ namespace GARVAVAN.Controls
                         // No public setter is used here: the value is written into a non-public
                         // field named colHeaderHeight by reflection, and skipped if that field is
                         // absent.
-                        var prop = typeof(Worksheet).GetField("colHeaderHeight",
+                        var field = typeof(Worksheet).GetField("colHeaderHeight",
                             System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                        if (prop != null)
+                        if (field != null)
                         {
-                            prop.SetValue(sheet, (ushort)_headerRowHeight);
+                            field.SetValue(sheet, (ushort)_headerRowHeight);
                         }
                     }
                     catch { }
