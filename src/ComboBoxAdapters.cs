@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
-using GARVAVAN.Controls;
 using WinFormsDesigner.Fx48.Plugin;
 
 namespace GARVAVAN.Controls
